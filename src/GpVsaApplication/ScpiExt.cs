@@ -11,11 +11,11 @@ using Keysight.Ccl.Api.UI;
 using Keysight.Ccl.Api.UI.Gui;
 using Keysight.Ccl.Api.UI.UIAdapters;
 using Keysight.Ccl.Api.UI.Scpi;
-using Common = Agilent.SA.Application.ResourceCatalog.files.Common.CommonResources;
 using Keysight.SA.Data;
 
 namespace Agilent.SA.GPVSA
 {
+	using Common = Agilent.SA.Application.ResourceCatalog.files.Common.CommonResources;
 
 	public class FastCapture : Agilent.SA.Measurements.VSA.VsaMeasInterfaceBase
 	{

@@ -50,7 +50,7 @@ namespace Agilent.SA.GPVSA
             this.Add(_reg);
         }
 
-        protected ResourceManager ResourceMgr
+        protected override ResourceManager ResourceMgr
         {
             get { return new ResourceManager(typeof(ModeSetupPanel)); }
         }

@@ -118,7 +118,7 @@ namespace Agilent.SA.GPVSA
         #endregion Initialization
 
         #region Resources
-        protected ResourceManager ResourceMgr
+        protected override ResourceManager ResourceMgr
         {
             get { return new ResourceManager(typeof(Agilent.SA.GPVSA.ModeSetupPanel)); }
         }
