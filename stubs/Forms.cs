@@ -220,7 +220,7 @@ namespace Agilent.SA.Application.Controls
 
 		public void SetContext(SoftPanelActivationInfo info)
 		{
-			Leave();
+			LeaveCurrent();
 			_stack.Clear();
 			Push(info);
 		}
@@ -231,7 +231,7 @@ namespace Agilent.SA.Application.Controls
 			SoftPanel panel = info == SoftPanelInfo.ReturnToPrevious ? null : PanelBase.AppPanelProvider[info.Type]
 				?? (SoftPanel)(info.Args.Length > 0 ? Activator.CreateInstance(info.Type, _view.DataDictionary, info.Args) : Activator.CreateInstance(info.Type, _view.DataDictionary));
 			panel?.Setup(this, _view.Application.CurrentMeasurement);
-			Leave();
+			LeaveCurrent();
 			if (panel == null) _stack.Pop(); else _stack.Push(panel);
 			Controls.Add(Current);
 			Current.Dock = DockStyle.Fill;
@@ -239,7 +239,7 @@ namespace Agilent.SA.Application.Controls
 			Current.ConnectEvents();
 		}
 
-		new void Leave()
+		void LeaveCurrent()
 		{
 			if (Current == null) return;
 			Current.DisconnectEvents();
