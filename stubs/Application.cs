@@ -151,8 +151,8 @@ namespace Agilent.SA.Application
 
 	public static class FastCaptureCommon
 	{
-		public static bool IsFastCaptureHWAvailable(IDataDictionary data) => data.SafeGet<Hashtable>("PlatformDatabase").SafeGet<bool>("FastCaptureHW");
-		public static bool IsFastCaptureAvailableForUpgrade(IDataDictionary data) => data.SafeGet<Hashtable>("PlatformDatabase").SafeGet<bool>("FastCaptureUpgradable");
+		public static bool IsFastCaptureHWAvailable(IDataDictionary data) => Platform.Has(data, "FastCaptureHW");
+		public static bool IsFastCaptureAvailableForUpgrade(IDataDictionary data) => Platform.Has(data, "FastCaptureUpgradable");
 	}
 
 	public static class Platform
@@ -166,6 +166,8 @@ namespace Agilent.SA.Application
 				table[kv[0].Trim()] = bool.Parse(kv[1].Trim());
 			return table;
 		}
+
+		internal static bool Has(IDataDictionary data, string key) => data.SafeGet<Hashtable>("PlatformDatabase").SafeGet<bool>(key);
 	}
 
 	public class ApplicationBase : IApplication
@@ -231,9 +233,8 @@ namespace Agilent.SA.Measurements
 {
 	public static class IFPathStateHelpers
 	{
-		static bool Has(IDataDictionary data, string key) => data.SafeGet<Hashtable>("PlatformDatabase").SafeGet<bool>(key);
-		public static bool IsWBDIF255MHz(IDataDictionary data) => Has(data, "WBDIF255MHz");
-		public static bool IsWBPathExtended(IDataDictionary data) => Has(data, "WBPathExtended");
+		public static bool IsWBDIF255MHz(IDataDictionary data) => Agilent.SA.Application.Platform.Has(data, "WBDIF255MHz");
+		public static bool IsWBPathExtended(IDataDictionary data) => Agilent.SA.Application.Platform.Has(data, "WBPathExtended");
 		public static bool IsWBDIF85MHz(Hashtable table) => table.SafeGet<bool>("WBDIF85MHz");
 		public static bool IsWBDIF125MHz(Hashtable table) => table.SafeGet<bool>("WBDIF125MHz");
 	}

@@ -227,12 +227,20 @@ namespace Agilent.SA.Application.Controls
 
 		public void Push(SoftPanelActivationInfo info)
 		{
-			if (info == SoftPanelInfo.ReturnToPrevious && _stack.Count < 2) return;
-			SoftPanel panel = info == SoftPanelInfo.ReturnToPrevious ? null : PanelBase.AppPanelProvider[info.Type]
-				?? (SoftPanel)(info.Args.Length > 0 ? Activator.CreateInstance(info.Type, _view.DataDictionary, info.Args) : Activator.CreateInstance(info.Type, _view.DataDictionary));
-			panel?.Setup(this, _view.Application.CurrentMeasurement);
-			LeaveCurrent();
-			if (panel == null) _stack.Pop(); else _stack.Push(panel);
+			if (info == SoftPanelInfo.ReturnToPrevious)
+			{
+				if (_stack.Count < 2) return;
+				LeaveCurrent();
+				_stack.Pop();
+			}
+			else
+			{
+				SoftPanel panel = PanelBase.AppPanelProvider[info.Type]
+					?? (SoftPanel)(info.Args.Length > 0 ? Activator.CreateInstance(info.Type, _view.DataDictionary, info.Args) : Activator.CreateInstance(info.Type, _view.DataDictionary));
+				panel.Setup(this, _view.Application.CurrentMeasurement);
+				LeaveCurrent();
+				_stack.Push(panel);
+			}
 			Controls.Add(Current);
 			Current.Dock = DockStyle.Fill;
 			Current.RaiseActiveContext();

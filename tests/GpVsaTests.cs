@@ -44,6 +44,14 @@ public class GpVsaTests : IDisposable
 	IEnumerable<string> Shown => All(_form).Where(c => c.Visible && (c is Button || c is Label)).Select(c => c.Text);
 	string Key(string label) => Shown.FirstOrDefault(t => t.Replace("* ", "").Split('\n')[0] == label);
 
+	// Captures 1000 points, to be fetched in blocks of 400.
+	static void Capture()
+	{
+		Scpi("FCAP:LENG 1000");
+		Scpi("FCAP:BLOC 400");
+		Scpi("INIT:FCAP");
+	}
+
 	void Press(string label)
 	{
 		All(_form).OfType<Button>().First(b => b.Visible && b.Text.Replace("* ", "").Split('\n')[0] == label).PerformClick();
@@ -95,9 +103,7 @@ public class GpVsaTests : IDisposable
 	public void FastCaptureFetchesEachBlockInTurn()
 	{
 		Start();
-		Scpi("FCAP:LENG 1000");
-		Scpi("FCAP:BLOC 400");
-		Scpi("INIT:FCAP");
+		Capture();
 		string[] first = Scpi("FETC:FCAP?").Split(','), second = Scpi("FETC:FCAP?").Split(',');
 		Assert.Equal(400, first.Length);
 		Assert.Equal(400, second.Length);
@@ -111,9 +117,7 @@ public class GpVsaTests : IDisposable
 		Start();
 		Assert.Null(Scpi("FETC:FCAP?"));
 		Assert.Equal("-230,\"Measurement data is not available.\"", Scpi("SYST:ERR?"));
-		Scpi("FCAP:LENG 1000");
-		Scpi("FCAP:BLOC 400");
-		Scpi("INIT:FCAP");
+		Capture();
 		Scpi("FETC:FCAP?");
 		Scpi("FETC:FCAP?");
 		Assert.Equal(200, Scpi("FETC:FCAP?").Split(',').Length);
