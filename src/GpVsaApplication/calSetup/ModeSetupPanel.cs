@@ -73,15 +73,15 @@ namespace Agilent.SA.GPVSA
 		protected override void ConnectEvents()
 		{
 			base.ConnectEvents();
-			IEnumParameter _resMode = _dataDictionary.SafeGet<IEnumParameter>(NameStringIFPath.VsaIFPathMode);
-			_resMode.ValueChanged += OnIFPathModeChanged;
+			IEnumParameter ifPathMode = _dataDictionary.SafeGet<IEnumParameter>(NameStringIFPath.VsaIFPathMode);
+			ifPathMode.ValueChanged += OnIFPathModeChanged;
 		}
 
 		protected override void DisconnectEvents()
 		{
 			base.DisconnectEvents();
-			IEnumParameter _resMode = _dataDictionary.SafeGet<IEnumParameter>(NameStringIFPath.VsaIFPathMode);
-			_resMode.ValueChanged -= OnIFPathModeChanged;
+			IEnumParameter ifPathMode = _dataDictionary.SafeGet<IEnumParameter>(NameStringIFPath.VsaIFPathMode);
+			ifPathMode.ValueChanged -= OnIFPathModeChanged;
 		}
 
         private void OnIFPathModeChanged(object sender, EventArgs e)
@@ -92,8 +92,8 @@ namespace Agilent.SA.GPVSA
 
         private void UpdateIFPathMode()
         {
-            IEnumParameter _resMode = _dataDictionary.SafeGet<IEnumParameter>(NameStringIFPath.VsaIFPathMode);
-            _IFPathSelection_Btn.Readback1 = _resMode.FormattedValue;
+            IEnumParameter ifPathMode = _dataDictionary.SafeGet<IEnumParameter>(NameStringIFPath.VsaIFPathMode);
+            _IFPathSelection_Btn.Readback1 = ifPathMode.FormattedValue;
         }
     }
 
