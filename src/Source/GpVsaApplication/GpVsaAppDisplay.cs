@@ -96,7 +96,7 @@ namespace Agilent.SA.GPVSA
 				}
 			}
 
-			// Analog Demod Digitize
+			// Digital Demod
 			meas = Application.GetMeasurement(DemodDigMeasurement.MeasName);
 			if (meas != null)
 			{
