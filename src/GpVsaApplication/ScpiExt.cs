@@ -111,7 +111,7 @@ namespace Agilent.SA.GPVSA
 			IIntParameter ptr = _data.SafeGet<IIntParameter>(Agilent.SA.Measurements.VSA.NameStringFastCapt.FastCapturePointer);
 			ptr.Value = 0;
 
-			int length = ((_data[Agilent.SA.Measurements.VSA.NameStringFastCapt.FastCaptureLength] as IIntParameter).Value);
+			int length = (_data[Agilent.SA.Measurements.VSA.NameStringFastCapt.FastCaptureLength] as IIntParameter).Value;
 
 			TracePrint(TraceLevel.Info, "FastCapt:  FastCaptureInitiate() cont mode false");
 			_app.ContinuousMode.Value = false;

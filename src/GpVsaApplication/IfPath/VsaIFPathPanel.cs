@@ -112,7 +112,7 @@ namespace Agilent.SA.GPVSA
         private void BindParameter()
         {
             OneOfNInfoList ifPathInfoList = new OneOfNInfoList(new IOneOfNSelectionInfo[] { _B10M, _B25M, _B40M, _B140M, _B160M, _B255M });
-            ifPathInfoList.BindParameter = (IParameter)(_dataDictionary.SafeGet(NameStringIFPath.VsaIFPathMode));
+            ifPathInfoList.BindParameter = (IParameter)_dataDictionary.SafeGet(NameStringIFPath.VsaIFPathMode);
             OneOfNInfoListCollection.Add(ifPathInfoList);
         }
         #endregion Initialization

@@ -264,7 +264,7 @@ namespace Agilent.SA.GPVSA
             NameValueCollection sharingList = VsaMeasurementBase.SharingCollection(this.DataDictionary);
             foreach (string appParameterName in sharingList.Keys)
             {
-                _sharingTable.Add(appParameterName, new SharingInfo(sharingList[appParameterName], (List<string>)null, true, true, (List<string>)null));
+                _sharingTable.Add(appParameterName, new SharingInfo(sharingList[appParameterName], null, true, true, null));
             }
 
             StateSharing.Configure(this, _sharingTable);
